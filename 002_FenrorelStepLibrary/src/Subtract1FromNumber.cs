@@ -1,0 +1,91 @@
+namespace Fenrorel.StepLibrary
+{
+    using System;
+
+    [ReturnCodes("Error", "OK")]
+    [DesignerPaletteCategory("Math")]
+    [DesignerDisplayName("Subtract 1 from Number")]
+    [DesignerDescription("Subtracts 1 from Number.")]
+    [NonBlocking]
+    public class Subtract1FromNumber : StepBase
+    {
+        #region ctor
+
+        public Subtract1FromNumber()
+        {
+        }
+
+        #endregion
+
+        #region Runtime
+
+        public override void BeginStep()
+        {
+            int result = 0;
+
+            try
+            {
+                // int.Parse throws on empty, non-integer or out-of-range text; in every such case
+                // the result is "0" with Error.
+                var num = int.Parse(this.Number);
+                // Not checked arithmetic, so "-2147483648" wraps to 2147483647 and still returns
+                // OK.
+                result = num - 1;
+            }
+            catch
+            {
+                result = 0;
+                this._Result = result.ToString();
+                this.EndStep("Error");
+                return;
+            }
+
+            this._Result = result.ToString();
+            this.EndStep("OK");
+        }
+
+        #endregion
+
+        #region Parameters
+
+        private string _Operand1;
+
+        /// <summary>
+        /// Gets or sets the first numeric number.  Default = "0".
+        /// </summary>
+        [DesignerDisplayName("Number")]
+        [DesignerDescription("The numeric value on which to operate.")]
+        public string Number
+        {
+            protected get
+            {
+                if (this._Operand1 != null)
+                    return this._Operand1;
+                else
+                    return "0";
+            }
+
+            set
+            {
+                this._Operand1 = value;
+            }
+        }
+
+        private string _Result;
+
+        /// <summary>
+        /// Gets the calculated result.
+        /// </summary>
+        [DesignerDisplayName("Result")]
+        [DesignerDescription("The result of the subtraction.")]
+        public string Result
+        {
+            get
+            {
+                return this._Result;
+            }
+        }
+
+        #endregion
+    }
+}
