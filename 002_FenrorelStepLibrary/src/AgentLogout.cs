@@ -1,5 +1,6 @@
 using System;
 using Fenrorel.Mdn;
+using Fenrorel.Mdn.SDConnection;
 
 namespace Fenrorel.StepLibrary
 {

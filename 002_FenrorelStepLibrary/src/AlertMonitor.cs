@@ -1,5 +1,6 @@
 using System;
 using Fenrorel.Mdn;
+using Fenrorel.Mdn.SDConnection;
 using Fenrorel.StepLibrary;
 
 namespace Fenrorel.StepLibrary

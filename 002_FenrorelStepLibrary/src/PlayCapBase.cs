@@ -2,6 +2,7 @@ using System;
 using System.Text;
 using Fenrorel.Mdn;
 using Fenrorel.Mdn.SDConnection;
+using Fenrorel.StepBase;
 
 namespace Fenrorel.StepLibrary
 {

@@ -1,5 +1,4 @@
 using Fenrorel.Mdn.SDConnection;
-using Fenrorel.StepLibrary.Helpers;
 using System;
 using System.Linq;
 

@@ -1,4 +1,3 @@
-using Fenrorel.StepLibrary.Helpers;
 using System;
 using System.Linq;
 using System.Text;
