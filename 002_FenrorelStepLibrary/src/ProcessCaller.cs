@@ -78,6 +78,7 @@ namespace Fenrorel.StepLibrary
                 builder.Add("\\CN", this.CampaignName);
                 builder.Add("\\TD", this.TenantDescriptor);
                 builder.Add("\\ON", _onOff);
+                builder.Add("\\TK", msgToken);
 
                 // WH is sent only when a bit flag is set, so the default connection choice is left
                 // to the receiver.
@@ -160,6 +161,7 @@ namespace Fenrorel.StepLibrary
                 builder.Add("\\CN", this.CampaignName);
                 builder.Add("\\TD", this.TenantDescriptor);
                 builder.Add("\\ON", _onOff);
+                builder.Add("\\TK", msgToken);
 
                 SendMessage(builder);
             }
