@@ -42,10 +42,9 @@ namespace Fenrorel.StepLibrary
                     testResult = double.Parse(Value1).CompareTo(double.Parse(Value2));                    
                 }
                 bool success = false;
-                // The switch reads the raw field, not the Operator getter, so when no operator is
-                // set none of these cases match and the step returns False rather than using
-                // "equal to".
-                switch (_Operator)
+                // The switch reads the Operator getter, so when no operator is set "equal to"
+                // applies.
+                switch (Operator)
                 {
                     case "less than":
                         success = (testResult < 0);

@@ -153,8 +153,8 @@ namespace Fenrorel.StepLibrary
 								row.Add(column);
 							}
 							iCount++;
-							// We had to hit the next row in order to proove we had enough rows.
-							if (iCount > rowLimit)
+							// Stop once RowLimit rows are read, so at most RowLimit rows are returned.
+							if (iCount >= rowLimit)
 							{
 								break;
 							}

@@ -176,7 +176,7 @@ namespace Fenrorel.StepLibrary
                 if (LibraryUtility.MatchesErrorMessageToken(msg, msgToken))
                 {
                     this.RaiseErrorNotification(string.Format("Unable to match error message token {0}. Please contact technical support", msgToken));
-                    this.EndStep("No Record");
+                    this.EndStep("Fail");
                 }
             };
             // No row limit is sent for the update.
@@ -192,7 +192,7 @@ namespace Fenrorel.StepLibrary
             {
                 StepTrace(er.ToString());
                 RaiseErrorNotification("Problem formatting data query message. Please contact technical support");
-                EndStep("No Record");
+                EndStep("Fail");
             }
         }
 

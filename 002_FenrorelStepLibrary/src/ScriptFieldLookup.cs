@@ -294,8 +294,8 @@ namespace Fenrorel.StepLibrary
 
         public override void TimerExpired()
         {
-            // fail step    
-            EndStep("Fail");
+            // a query that never answers is a failed query
+            EndStep("No Record");
         }
     }
 }

@@ -19,6 +19,13 @@ namespace StepLibrary.Tests
         }
 
         [Fact]
+        public void ComparingWithoutAnOperatorTestsEquality()
+        {
+            Assert.Equal("True", Session.Step<Comparator>("Value1=a", "Value2=a").Outcome);
+            Assert.Equal("False", Session.Step<Comparator>("Value1=a", "Value2=b").Outcome);
+        }
+
+        [Fact]
         public void ComparingBadValuesIsFalse()
         {
             Scripter session = Session.Step<Comparator>("CompareType=DateTime", "Value1=2008-04-10T06:30:00Z", "Value2=2008-04-10T06:30:00", "Operator=not equal to");

@@ -135,5 +135,20 @@ namespace StepLibrary.Tests
             failed.Then<ScriptFieldDBUpdate>().Reply("CG:AG:QR\\RS3");
             Assert.Equal("Fail", failed.Outcome);
         }
+
+        [Fact]
+        public void ScriptFieldStepsEndOnBranchesTheyDeclare()
+        {
+            Scripter session = new Scripter();
+            session.Variables["var_Name"] = "";
+            session.Then<ScriptFieldLookup>("SourceTable=t", "KeyColumn1=id", "KeyValue1=7").Reply(OneRow);
+            session.Then<ScriptFieldDBUpdate>();
+            session.Reply("CG:AG:ER\\TK" + session.LastToken);
+            Assert.Equal("Fail", session.Outcome);
+
+            Scripter timer = Session.Step<ScriptFieldLookup>("SourceTable=t", "KeyColumn1=id", "KeyValue1=7");
+            timer.ExpireTimer();
+            Assert.Equal("No Record", timer.Outcome);
+        }
     }
 }
