@@ -96,18 +96,10 @@ namespace Fenrorel.StepLibrary
         /// <summary>The first call ends the step and stops its timer; later calls are traced and ignored.</summary>
         protected void EndStep(string code)
         {
-            lock (_stateLock)
+            if (!End(code, false))
             {
-                if (_ended)
-                {
-                    StepTrace("EndStep({0}) ignored: the step has ended", code);
-                    return;
-                }
-                _ended = true;
-                Outcome = code;
-                StopTimer();
+                StepTrace("EndStep({0}) ignored: the step has ended", code);
             }
-            _finished.Set();
         }
 
         /// <summary>One timer a step: a new one replaces the last. It fires TimerExpired once unless the step has ended.</summary>
@@ -252,17 +244,24 @@ namespace Fenrorel.StepLibrary
         /// <summary>Ends the step without a branch: the script exits, the step faulted, or the host runs it.</summary>
         internal void Finish(bool faulted)
         {
+            End(null, faulted);
+        }
+
+        private bool End(string outcome, bool faulted)
+        {
             lock (_stateLock)
             {
                 if (_ended)
                 {
-                    return;
+                    return false;
                 }
                 _ended = true;
+                Outcome = outcome;
                 Faulted = faulted;
                 StopTimer();
             }
             _finished.Set();
+            return true;
         }
 
         internal bool Wait(TimeSpan bound)
