@@ -19,6 +19,8 @@ namespace ScripterHost
         /// <summary>How long a step may run on its own timer before the start gives up on it.</summary>
         private static readonly TimeSpan WaitBound = TimeSpan.FromSeconds(150);
 
+        private const string Usage = "usage: ScripterHost [--set Name=Value]... Step [Prop=Value]... [--returns A,B] [--reply MESSAGE]... [--expire] [--then Step ...]";
+
         private class Run
         {
             public Type Step;
@@ -65,14 +67,23 @@ namespace ScripterHost
             }
             if (runs.Count == 0)
             {
-                Console.Error.WriteLine("usage: ScripterHost [--set Name=Value]... Step [Prop=Value]... [--returns A,B] [--reply MESSAGE]... [--expire] [--then Step ...]");
+                Console.Error.WriteLine(Usage);
                 return 2;
             }
 
             foreach (Run step in runs)
             {
                 Console.WriteLine("== " + step.Step.Name);
-                scripter.Begin(step.Step, step.Assignments, step.Returns);
+                try
+                {
+                    scripter.Begin(step.Step, step.Assignments, step.Returns);
+                }
+                catch (ArgumentException e)
+                {
+                    Console.Error.WriteLine(e.Message);
+                    Console.Error.WriteLine(Usage);
+                    return 2;
+                }
                 foreach (string reply in step.Replies)
                 {
                     scripter.Reply(reply.Replace("$TK", scripter.LastToken));

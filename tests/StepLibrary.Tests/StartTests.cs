@@ -45,6 +45,7 @@ namespace StepLibrary.Tests
             Assert.Equal(1, Start(out output, "DataLookup", "LookupTimeout=soon"));
             Assert.Contains("No outcome", output);
             Assert.Equal(2, Start(out output, "NoSuchStep"));
+            Assert.Equal(2, Start(out output, "StringConcat", "InputStrin1=ab"));
         }
 
         [Fact]
