@@ -294,7 +294,7 @@ namespace Fenrorel.StepLibrary
 
         public override void TimerExpired()
         {
-            // a query that never answers is a failed query
+            // Fail is not one of this step's outcomes: like its other failed queries, one that never answers ends with No Record.
             EndStep("No Record");
         }
     }
