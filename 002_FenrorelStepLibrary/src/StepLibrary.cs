@@ -364,9 +364,8 @@ namespace Fenrorel.StepLibrary
                 if (match.Success)
                 {
                     _MatchValue = match.Value;
-                    // No return follows, so EndStep("False") below also runs after a match. The
-                    // outcome then depends on how StepBase treats a second EndStep.
                     EndStep("True");
+                    return;
                 }
             }
             catch (Exception ex)
@@ -432,7 +431,8 @@ namespace Fenrorel.StepLibrary
     {
         [DesignerDisplayName("The Input String")]
         [DesignerDescription("The Input String")]
-        public string InputString { private get; set; }
+        public string InputString { private get { return _InputString != null ? _InputString : ""; } set { _InputString = value; } }
+        string _InputString;
 
         [DesignerDisplayName("The Output String")]
         [DesignerDescription("The Modified Output String")]
@@ -447,7 +447,7 @@ namespace Fenrorel.StepLibrary
         public override void BeginStep()
         {
             // Any value outside LegalValues leaves OutputString unchanged. A null InputString
-            // throws here because this step has no "" fallback.
+            // is read as "".
             switch (Modification)
             {
                 case "To Lower":

@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using Fenrorel.StepLibrary;
 using Xunit;
 
@@ -15,6 +16,9 @@ namespace StepLibrary.Tests
             Scripter upper = Session.Step<StringModificationStep>("InputString= abc ", "Modification=To Upper");
             Assert.Equal("Next", upper.Outcome);
             Assert.Equal(" ABC ", upper.Output("OutputString"));
+            Scripter unset = Session.Step<StringModificationStep>("Modification=Trim");
+            Assert.Equal("Next", unset.Outcome);
+            Assert.Equal("", unset.Output("OutputString"));
         }
 
         [Fact]
@@ -48,8 +52,10 @@ namespace StepLibrary.Tests
             Assert.Equal("False", Session.Step<StringFind>("InputString=abc", "SearchString=x").Outcome);
             Assert.Equal("False", Session.Step<StringFind>("InputString=abc", "SearchString=a", "StartPosition=9").Outcome);
 
-            Scripter match = Session.Step<StringFindRegex>("InputString=order 4711 shipped", "SearchPattern=\\d+");
+            List<string> lines = new List<string>();
+            Scripter match = new Scripter { Log = lines.Add }.Then<StringFindRegex>("InputString=order 4711 shipped", "SearchPattern=\\d+");
             Assert.Equal("True", match.Outcome);
+            Assert.DoesNotContain(lines, line => line.Contains("ignored"));
             Assert.Equal("4711", match.Output("MatchValue"));
             Scripter noMatch = Session.Step<StringFindRegex>("InputString=order", "SearchPattern=\\d+");
             Assert.Equal("False", noMatch.Outcome);
