@@ -30,6 +30,10 @@ namespace Fenrorel.StepLibrary
             {
                 // Ordinal search, so delimiter matching ignores culture. A null or empty Delimiter
                 // throws here and ends the loop through the catch below.
+                if (this.Delimiter == string.Empty)
+                {
+                    throw new ArgumentException("Delimiter must not be empty");
+                }
                 var nextValue = this.Values.IndexOf(this.Delimiter, StringComparison.Ordinal);
                 if (nextValue < 0)
                 {

@@ -92,6 +92,7 @@ namespace StepLibrary.Tests
             Assert.Equal("End Loop", Session.Step<LoopOverValues>("Values=,", "Delimiter=,").Outcome);
             // A name without "=" binds null.
             Assert.Equal("End Loop", Session.Step<LoopOverValues>("Values=1,2", "Delimiter").Outcome);
+            Assert.Equal("End Loop", Session.Step<LoopOverValues>("Values=1,2", "Delimiter=").Outcome);
         }
 
         [Theory]
