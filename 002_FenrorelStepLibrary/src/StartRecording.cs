@@ -89,7 +89,7 @@ namespace Fenrorel.StepLibrary
 
             MessageHandler["CG_AG_RA"] = delegate(SoftdialMessage msg)
             {
-                // A missing "KY" field is logged and treated as the empty key.
+                // A missing "KY" field is logged and the reply taken as this step's.
                 string key = msg.GetString("KY");
 
                 // Note in v4 there is no support for recording key, so 
@@ -98,6 +98,11 @@ namespace Fenrorel.StepLibrary
                 {
                     key = "";
                     StepTrace(string.Format("KY not supported: message {0}", msg.Message));
+                }
+                else if (key != RecordingKey)
+                {
+                    // A reply for another recording in this session is not this step's.
+                    return;
                 }
 
                 bool isOn = msg.GetBoolean("ON");

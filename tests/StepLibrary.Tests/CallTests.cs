@@ -151,6 +151,9 @@ namespace StepLibrary.Tests
         {
             Scripter start = Session.Step<StartRecording>("FileName=c:\\rec\\call.wav", "RecordingKey=k1");
             Assert.Equal("CG:AG:RR\\ANagent1\\TDtenant1\\MF0\\RFc:/rec/call.wav\\KYk1\\TK" + start.LastToken + "\\ON", start.Sent());
+            // Another recording's reply in the same session is not this step's.
+            start.Reply("CG:AG:RA\\RS2\\ON\\KYk2");
+            Assert.False(start.Finished);
             start.Reply("CG:AG:RA\\RS1\\ON\\KYk1");
             Assert.Equal("Success", start.Outcome);
 
