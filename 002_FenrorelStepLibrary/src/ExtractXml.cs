@@ -48,7 +48,7 @@ namespace Fenrorel.StepLibrary
                 }
                 XmlNode nNode;
                 // Query1 must not be empty
-                if (_Query1 != null && _Query1 != " ")
+                if (!string.IsNullOrWhiteSpace(_Query1))
                 {                    
                     nNode = extractedXmlDoc.SelectSingleNode(_Query1, nsMgr);
                     // When nothing matches, SetResult leaves the result at its previous value
@@ -56,63 +56,63 @@ namespace Fenrorel.StepLibrary
                     SetResult(nNode, ref _Result1);
                 }
 
-                if (_Query2 != null && _Query2 != " ")
+                if (!string.IsNullOrWhiteSpace(_Query2))
                 {
                     
                     nNode = extractedXmlDoc.SelectSingleNode(_Query2, nsMgr);
                     SetResult(nNode, ref _Result2);
                 }
 
-                if (_Query3 != null && _Query3 != " ")
+                if (!string.IsNullOrWhiteSpace(_Query3))
                 {
                     
                     nNode = extractedXmlDoc.SelectSingleNode(_Query3, nsMgr);
                     SetResult(nNode, ref _Result3);
                 }
 
-                if (_Query4 != null && _Query4 != " ")
+                if (!string.IsNullOrWhiteSpace(_Query4))
                 {
                     
                     nNode = extractedXmlDoc.SelectSingleNode(_Query4, nsMgr);
                     SetResult(nNode, ref _Result4);
                 }
 
-                if (_Query5 != null && _Query5 != " ")
+                if (!string.IsNullOrWhiteSpace(_Query5))
                 {
                     
                     nNode = extractedXmlDoc.SelectSingleNode(_Query5, nsMgr);
                     SetResult(nNode, ref _Result5);
                 }
 
-                if (_Query6 != null && _Query6 != " ")
+                if (!string.IsNullOrWhiteSpace(_Query6))
                 {
                     
                     nNode = extractedXmlDoc.SelectSingleNode(_Query6, nsMgr);
                     SetResult(nNode, ref _Result6);
                 }
 
-                if (_Query7 != null && _Query7 != " ")
+                if (!string.IsNullOrWhiteSpace(_Query7))
                 {
                     
                     nNode = extractedXmlDoc.SelectSingleNode(_Query7, nsMgr);
                     SetResult(nNode, ref _Result7);
                 }
 
-                if (_Query8 != null && _Query8 != " ")
+                if (!string.IsNullOrWhiteSpace(_Query8))
                 {
                     
                     nNode = extractedXmlDoc.SelectSingleNode(_Query8, nsMgr);
                     SetResult(nNode, ref _Result8);
                 }
 
-                if (_Query9 != null && _Query9 != " ")
+                if (!string.IsNullOrWhiteSpace(_Query9))
                 {
                     
                     nNode = extractedXmlDoc.SelectSingleNode(_Query9, nsMgr);
                     SetResult(nNode, ref _Result9);
                 }
 
-                if (_Query10 != null && _Query10 != " ")
+                if (!string.IsNullOrWhiteSpace(_Query10))
                 {
                     
                     nNode = extractedXmlDoc.SelectSingleNode(_Query10, nsMgr);

@@ -70,7 +70,7 @@ namespace StepLibrary.Tests
         [Fact]
         public void ExtractingXml()
         {
-            Scripter session = Session.Step<ExtractXml>("doc=<a id=\"7\"><b>1</b><c><d/></c></a>", "Query1=/a/b/text()", "Query2=/a/@id", "Query3=/a/c", "Query4=/a/x");
+            Scripter session = Session.Step<ExtractXml>("doc=<a id=\"7\"><b>1</b><c><d/></c></a>", "Query1=/a/b/text()", "Query2=/a/@id", "Query3=/a/c", "Query4=/a/x", "Query5=");
             Assert.Equal("Next", session.Outcome);
             Assert.Equal("1", session.Output("Result1"));
             Assert.Equal("7", session.Output("Result2"));
