@@ -146,7 +146,8 @@ namespace Fenrorel.StepLibrary
 								// Replace questionable characters on output.
 								ColumnName = ColumnName.Replace("(", "_");
 								ColumnName = ColumnName.Replace(")", "_");
-								var column = new XElement(ColumnName);
+								// Any other character an XML name can't hold is written as _xHHHH_.
+								var column = new XElement(System.Xml.XmlConvert.EncodeLocalName(ColumnName));
 								// ToString on a DBNull gives an empty string, so NULL and empty
 								// values look the same in the output.
 								column.Value = Reader[iLoop].ToString();

@@ -86,6 +86,9 @@ namespace StepLibrary.Tests
             Assert.Equal("<Row><n>2</n><name>name2</name><empty></empty></Row>", ((XElement)result.LastNode).ToString(SaveOptions.DisableFormatting));
             Assert.Equal("name2", session.Then<ExtractSQLOutput>("doc=" + session.Output("Result"), "RawNumber=2", "DBFld1=name", "DBFld2=missing").Output("Result1"));
             Assert.Equal("", session.Output("Result2"));
+            // A column name that is no XML name is encoded, not a failure.
+            session.Then<ExecuteSqlSelect>(Dsn, "SelectStatement=select count(*) from " + _table);
+            Assert.Equal("<QueryResult><Row><count__x002A__>2</count__x002A__></Row></QueryResult>", XElement.Parse(session.Output("Result")).ToString(SaveOptions.DisableFormatting));
         }
 
         [Fact]
