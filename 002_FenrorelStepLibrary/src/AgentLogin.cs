@@ -90,7 +90,7 @@ namespace Fenrorel.StepLibrary
 			}
 			catch(Exception ex)
 			{
-				RaiseErrorNotification(string.Format("Exception formatting AL message", ex.Message));
+				RaiseErrorNotification(string.Format("Exception formatting AL message: {0}", ex.Message));
 				EndStep("Failed");
 			}
 		}

@@ -69,7 +69,7 @@ namespace Fenrorel.StepLibrary
 			}
 			catch(Exception ex)
 			{
-				RaiseErrorNotification(string.Format("Exception formatting LO message", ex.Message));
+				RaiseErrorNotification(string.Format("Exception formatting LO message: {0}", ex.Message));
 				EndStep("Failed");	
 			}
 

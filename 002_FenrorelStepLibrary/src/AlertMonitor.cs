@@ -60,7 +60,7 @@ namespace Fenrorel.StepLibrary
 			}
 			catch(Exception ex)
 			{
-				RaiseErrorNotification(string.Format("Exception formatting alert message", ex.Message));
+				RaiseErrorNotification(string.Format("Exception formatting alert message: {0}", ex.Message));
 			}
 
 			EndStep("Next");

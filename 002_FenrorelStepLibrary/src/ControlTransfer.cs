@@ -91,7 +91,7 @@ namespace Fenrorel.StepLibrary
             }
             catch (Exception ex)
             {
-                RaiseErrorNotification(String.Format("Exception formatting TA message", ex.Message));
+                RaiseErrorNotification(String.Format("Exception formatting TA message: {0}", ex.Message));
                 EndStep("No Push");
             }
         }
@@ -174,7 +174,7 @@ namespace Fenrorel.StepLibrary
             }
             catch (Exception ex)
             {
-                RaiseErrorNotification(String.Format("Exception formatting TA message", ex.Message));
+                RaiseErrorNotification(String.Format("Exception formatting TA message: {0}", ex.Message));
                 EndStep("No Pull");
             }
         }
@@ -332,7 +332,7 @@ namespace Fenrorel.StepLibrary
             }
             catch (Exception ex)
             {
-                RaiseErrorNotification(String.Format("Exception formatting TA message", ex.Message));
+                RaiseErrorNotification(String.Format("Exception formatting TA message: {0}", ex.Message));
                 EndStep("No Add");
             }
         }
