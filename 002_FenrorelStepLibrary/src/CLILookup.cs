@@ -16,9 +16,14 @@ namespace Fenrorel.StepLibrary
         public override void BeginStep()
         {
             // As in the field lookup, the timer runs 10 seconds longer than the timeout the server
-            // is told. Parsing happens before the try block, so a non-number throws without a Fail
-            // outcome.
-            int TIMEOUT = int.Parse(LookupTimeout);
+            // is told. A timeout that is not a number ends the step with Fail.
+            int TIMEOUT;
+            if (!int.TryParse(LookupTimeout, out TIMEOUT))
+            {
+                RaiseErrorNotification(string.Format("Lookup Timeout is not a number: {0}", LookupTimeout));
+                EndStep("Fail");
+                return;
+            }
             this.StartTimer(TIMEOUT + 10);
 
             // Handlers must be registered before SendMessage so that a reply is not lost.

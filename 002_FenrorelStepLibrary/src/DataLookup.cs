@@ -12,9 +12,15 @@ namespace Fenrorel.StepLibrary
         public override void BeginStep()
         {
             // The lookup timeout is sent to the server as given. The local timer waits 10 seconds
-            // more, for example 5 + 10 = 15 with the default. A value that is not a number throws
-            // here, before the try block, so this step has no Fail path for it.
-            int TIMEOUT = int.Parse(this.LookupTimeout);
+            // more, for example 5 + 10 = 15 with the default. A value that is not a number ends the
+            // step with Fail.
+            int TIMEOUT;
+            if (!int.TryParse(this.LookupTimeout, out TIMEOUT))
+            {
+                this.RaiseErrorNotification(string.Format("Lookup Timeout is not a number: {0}", this.LookupTimeout));
+                this.EndStep("Fail");
+                return;
+            }
             TIMEOUT = TIMEOUT + 10;
 
             this.StartTimer(TIMEOUT);

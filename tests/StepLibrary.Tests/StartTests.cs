@@ -41,8 +41,8 @@ namespace StepLibrary.Tests
         public void TheStartFailsWhenAStepHasNoOutcome()
         {
             string output;
-            // A lookup timeout that is not a number throws in BeginStep, before any outcome.
-            Assert.Equal(1, Start(out output, "DataLookup", "LookupTimeout=soon"));
+            // A wait timeout that is not a number throws when it is set, before any outcome.
+            Assert.Equal(1, Start(out output, "WaitTransferComplete", "Timeout=soon"));
             Assert.Contains("No outcome", output);
             Assert.Equal(2, Start(out output, "NoSuchStep"));
             Assert.Equal(2, Start(out output, "StringConcat", "InputStrin1=ab"));
