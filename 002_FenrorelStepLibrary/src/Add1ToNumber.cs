@@ -28,9 +28,8 @@ namespace Fenrorel.StepLibrary
                 // int.Parse throws on empty, non-integer or out-of-range text; in every such case
                 // the result is "0" with Error.
                 var num = int.Parse(this.Number);
-                // Not checked arithmetic, so "2147483647" wraps to -2147483648 and still returns
-                // OK.
-                result = num + 1;
+                // Checked arithmetic, so "2147483647" overflows and gives "0" with Error.
+                result = checked(num + 1);
             }
             catch
             {

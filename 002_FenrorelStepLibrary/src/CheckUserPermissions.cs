@@ -78,11 +78,10 @@ namespace Fenrorel.StepLibrary
             if (NeedCheck(CampaignAdmin)) checkPerms |= CampaignAdminPermission;
 
             int actualPerms = GetUserPermissions();
-            // This branch can also be reached after EndStep("Fail"), and the check below then
-            // calls EndStep a second time.
             if (actualPerms == 0 && checkPerms != 0)
             {
                 EndStep("Fail");
+                return;
             }
 
             // Example: required 0x000003 (User and Supervisor) with actual 0x000001 gives

@@ -166,7 +166,7 @@ namespace Fenrorel.StepLibrary
                 System.TimeSpan ts = new System.TimeSpan(0, 0, 0, 0);
 
                 // Parse failures are caught here on their own so the error names the value and
-                // format, and Result is left untouched rather than reset to the input.
+                // format; Result is set to the input, as after any failed calculation.
                 try {
                     if (Format == null || Format== "")
                     {
@@ -188,6 +188,7 @@ namespace Fenrorel.StepLibrary
                 {
 					//raise error for parse error
                     RaiseErrorNotification(String.Format("Error parsing date time value. DateTimeValue - {0}. Format - {1}. Error Messase - {2}", DateTimeValue, Format, ex.Message));
+                    Result = this._DateTimeValue;
                     EndStep("Error");
                     return;
                 }

@@ -34,7 +34,7 @@ namespace Fenrorel.StepLibrary
                 // Build and Send Message
                 string msgBody = string.Format("CG:AG:SW\\AN{0}\\TD{1}", this.Identity, this.TenantDescriptor);
                 
-                if (this.PlayMessage != null && this.PlayMessage.Length > 0)
+                if (!string.IsNullOrWhiteSpace(this.PlayMessage))
                 {
                     // The trimmed value is stored back into the parameter, so whitespace is
                     // removed for any later read too.

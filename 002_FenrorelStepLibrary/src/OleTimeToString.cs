@@ -112,7 +112,18 @@ namespace Fenrorel.StepLibrary
 			//return as string value
             if (Format != null && Format.Length != 0)
             {
-                FormattedTime = dt.ToString(Format);
+                try
+                {
+                    FormattedTime = dt.ToString(Format);
+                }
+                catch (FormatException e2)
+                {
+                    // A Format that is not a date format gives Error, like the failures above.
+                    FormattedTime = "Error";
+                    RaiseErrorNotification("Error converting time from OLE to string: " + e2.Message);
+                    EndStep("Error");
+                    return;
+                }
             }
             else
             {
