@@ -127,7 +127,7 @@ namespace Fenrorel.StepLibrary
                     // Finished-capture replies can arrive under two message names, and both are
                     // decoded the same way.
                     MessageHandler["CG_AG_FC"] = FinishedCapture;
-                    SendMessage((string)msg);
+                    SendMessage(msg);
                 }
                 catch (Exception e)
                 {

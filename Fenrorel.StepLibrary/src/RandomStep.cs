@@ -41,7 +41,7 @@ namespace Fenrorel.StepLibrary
             {
                 try
                 {
-                    this._Outcomes = int.Parse((string)value);
+                    this._Outcomes = int.Parse(value);
                     // Values outside 1 to 10, or text that is not a number, are traced and
                     // replaced with 1.
                     if ((this._Outcomes < 1) || (this._Outcomes > 10))

@@ -25,8 +25,7 @@ namespace Fenrorel.StepLibrary
                 message.Add("\\TD", this.TenantDescriptor);
                 message.Add("\\AN", this.Identity);
 
-                // The builder is converted to the wire text by its string cast.
-                this.SendMessage((string)message);
+                this.SendMessage(message);
             }
             catch (Exception ex)
             {

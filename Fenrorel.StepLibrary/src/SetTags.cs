@@ -51,7 +51,7 @@ namespace Fenrorel.StepLibrary
                 if (!StringExtensions.IsNullOrEmpty(T5)) { message.Add("\\T5", T5); }
                 if (!StringExtensions.IsNullOrEmpty(T6)) { message.Add("\\T6", T6); }
 
-                this.SendMessage((string)message);
+                this.SendMessage(message);
             }
             catch (Exception ex)
             {

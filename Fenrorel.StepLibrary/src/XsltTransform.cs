@@ -26,7 +26,7 @@ namespace Fenrorel.StepLibrary
                 XslCompiledTransform xslt = new XslCompiledTransform();
                 // Loading from an XmlReader uses default XsltSettings, so script blocks and
                 // document() calls are not enabled in the stylesheet.
-                xslt.Load(XmlReader.Create((TextReader)new StringReader(this.XsltDocument)));
+                xslt.Load(XmlReader.Create(new StringReader(this.XsltDocument)));
                 using (XmlWriter writer = targetDoc.CreateWriter())
                 {
                     XsltArgumentList args;
@@ -48,7 +48,7 @@ namespace Fenrorel.StepLibrary
             }
             catch (Exception x)
             {
-                this.RaiseErrorNotification(string.Format("Error transforming xml document: {0}", (object)x.Message));
+                this.RaiseErrorNotification(string.Format("Error transforming xml document: {0}", x.Message));
                 this.EndStep("Fail");
             }
         }
