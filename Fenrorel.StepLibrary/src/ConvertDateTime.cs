@@ -81,7 +81,6 @@ namespace Fenrorel.StepLibrary
             try
             {
                 DateTime dt;
-                System.TimeSpan ts = new System.TimeSpan(0, 0, 0, 0);
 
                 try
                 {

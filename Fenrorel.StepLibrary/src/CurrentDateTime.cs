@@ -94,17 +94,16 @@ namespace Fenrorel.StepLibrary
                 bool isUseUTC = (String.Compare(_UseUTC, Boolean.TrueString, true) == 0);
                 bool isDontUseUTC = (String.Compare(_UseUTC, Boolean.FalseString, true) == 0);
 
-                bool IsGetUTC = isUseUTC;
                 // Any value other than True or False, including empty, falls back to local time,
                 // and the fallback is only traced and never treated as an error.
                 if (!isUseUTC && !isDontUseUTC)
                 {
-                    StepTrace(String.Format("UseUTC={0}, default to {1}.", _UseUTC, IsGetUTC));
+                    StepTrace(String.Format("UseUTC={0}, default to {1}.", _UseUTC, isUseUTC));
                 }
 
                 // Now is read only once, so Result and OleDtResult describe the same instant.
                 DateTime currentDt = DateTime.Now;
-                if (IsGetUTC)
+                if (isUseUTC)
                 {
 					//return string value
                     if (Format == null || Format == "")

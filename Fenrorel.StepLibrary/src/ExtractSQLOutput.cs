@@ -291,16 +291,13 @@ namespace Fenrorel.StepLibrary
             // string.
             if (!string.IsNullOrEmpty(fieldName) && fieldName != " ")
             {
-                string value;
                 // RawNumber is placed into the XPath unchanged, so it is treated as a 1-based
                 // position. For example, "2" with field "Name" gives "/QueryResult/Row[2]/Name".
                 string path = string.Format("/QueryResult/Row[{0}]/{1}", _RawNumber, fieldName);
                 XmlNode node = xmldoc.SelectSingleNode(path);
                 if (node != null)
                 {
-                    value = node.InnerText;
-
-                    return value;
+                    return node.InnerText;
                 }
             }
             // A missing node also gives an empty string, so a wrong field name cannot be told

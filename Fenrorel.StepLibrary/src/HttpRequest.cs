@@ -324,8 +324,7 @@ namespace Fenrorel.StepLibrary
                 {
                     Encoding encode = System.Text.Encoding.GetEncoding("utf-8");
                     // Convert it into a string.
-                    string byteResponse = encode.GetString(m_byteContents.GetBuffer(), 0, (int)m_byteContents.Length);
-                    _resultText = byteResponse;
+                    _resultText = encode.GetString(m_byteContents.GetBuffer(), 0, (int)m_byteContents.Length);
                     HandleComplete(SuccessOutcome);
                 }
                 else

@@ -83,8 +83,7 @@ namespace Fenrorel.StepLibrary
 
             double oleDt;
 			//parse OLE time
-            bool res = Double.TryParse(OleTime, out oleDt);
-            if (res == false)
+            if (!Double.TryParse(OleTime, out oleDt))
             {
                 // FormattedTime is set to the literal "Error" on failure, so later steps see a
                 // non-empty value.

@@ -148,9 +148,7 @@ namespace Fenrorel.StepLibrary
                 sb.Append(ex.InnerException.Message);
             }
 
-            string logText = sb.ToString();
-
-            RaiseErrorNotification(logText);
+            RaiseErrorNotification(sb.ToString());
         }
 
         /// <summary>
