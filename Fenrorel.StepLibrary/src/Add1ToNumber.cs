@@ -47,10 +47,10 @@ namespace Fenrorel.StepLibrary
 
         #region Parameters
 
-        private string _Operand1;
+        private string _Number;
 
         /// <summary>
-        /// Gets or sets the first numeric number.  Default = "0".
+        /// Gets or sets the number.  Default = "0".
         /// </summary>
         [DesignerDisplayName("Number")]
         [DesignerDescription("The numeric value on which to operate.")]
@@ -58,15 +58,15 @@ namespace Fenrorel.StepLibrary
         {
             protected get
             {
-                if (this._Operand1 != null)
-                    return this._Operand1;
+                if (this._Number != null)
+                    return this._Number;
                 else
                     return "0";
             }
 
             set
             {
-                this._Operand1 = value;
+                this._Number = value;
             }
         }
 

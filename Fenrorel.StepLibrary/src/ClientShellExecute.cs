@@ -46,8 +46,8 @@ namespace Fenrorel.StepLibrary
 		{
 			// Only the exact, case sensitive text "Now" runs immediately; anything else, including
 			// empty, defers to the next screen.
-			bool flag = String.Compare(When, "Now") == 0;
-			Scripter.ClientShellExecute(this, FileName, Parameters, flag);
+			bool now = String.Compare(When, "Now") == 0;
+			Scripter.ClientShellExecute(this, FileName, Parameters, now);
 
 			EndStep("Next");
 		}		

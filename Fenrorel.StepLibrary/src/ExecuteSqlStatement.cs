@@ -52,10 +52,10 @@ namespace Fenrorel.StepLibrary
 		public override void BeginStep()
 		{
 			ErrorStatus = string.Empty;
-			string str = BuildConnectionString();
+			string connectionString = BuildConnectionString();
 			try
 			{
-				using(OdbcConnection myConnection = new OdbcConnection(str))
+				using(OdbcConnection myConnection = new OdbcConnection(connectionString))
 				{
 					myConnection.Open();
 

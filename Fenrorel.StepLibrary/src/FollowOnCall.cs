@@ -76,18 +76,18 @@ namespace Fenrorel.StepLibrary
 				// holds the value that was actually sent.
 				LibraryUtility.MakeUniqueSessionId("FC", Identity, ref sessionId);
 				SessionID = sessionId;
-				var b = new SoftdialMessageBuilder("CG:AG:MC");
+				var msgMC = new SoftdialMessageBuilder("CG:AG:MC");
 				
-				b.Add(@"\AN",Identity);
-				b.Add(@"\CN",CampaignName);
-				b.Add(@"\TD",TenantDescriptor);
-				b.Add(@"\FC",true);
-				b.Add(@"\SI",SessionID);
-				b.Add(@"\TN",PhoneNumber);
-				b.Add(@"\TK",TransactionID);
-				b.Add(@"\CL",CallingLineIdentity);
+				msgMC.Add(@"\AN",Identity);
+				msgMC.Add(@"\CN",CampaignName);
+				msgMC.Add(@"\TD",TenantDescriptor);
+				msgMC.Add(@"\FC",true);
+				msgMC.Add(@"\SI",SessionID);
+				msgMC.Add(@"\TN",PhoneNumber);
+				msgMC.Add(@"\TK",TransactionID);
+				msgMC.Add(@"\CL",CallingLineIdentity);
 
-                SendMessage(b);
+                SendMessage(msgMC);
 			}
 			catch(Exception e)
 			{

@@ -67,12 +67,12 @@ namespace Fenrorel.StepLibrary
         {
             // The query string is cut off only for the trace, so parameters are kept out of the
             // log; the request itself still uses the full _url.
-            string get = _url ?? "";
-            int pos = get.IndexOf("?");
+            string tracedUrl = _url ?? "";
+            int pos = tracedUrl.IndexOf("?");
             if (pos > 0)
             {
-                get = get.Substring(0, pos);
-                StepTrace(string.Format("URL = {0}...", get));
+                tracedUrl = tracedUrl.Substring(0, pos);
+                StepTrace(string.Format("URL = {0}...", tracedUrl));
             }
 
             m_byteRequest = (HttpWebRequest)WebRequest.Create(_url);

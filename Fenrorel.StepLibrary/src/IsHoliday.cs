@@ -60,10 +60,10 @@ namespace Fenrorel.StepLibrary
 			{
 				// Uses the server's local date, formatted as yyyy-MM-dd, for example 2024-12-25,
 				// and compared as a quoted literal against the date column.
-				string cName = DateTime.Now.ToString("yyyy-MM-dd");
+				string today = DateTime.Now.ToString("yyyy-MM-dd");
 				// Table and column names are inserted into the SQL unquoted, exactly as
 				// configured.
-				string query = string.Format("Select {0} from {1} where {2}='{3}'", nameColumn, tableName, dateColumn, cName);
+				string query = string.Format("Select {0} from {1} where {2}='{3}'", nameColumn, tableName, dateColumn, today);
 				OdbcCommand command = new OdbcCommand(query, connection);
 				connection.Open();
 				

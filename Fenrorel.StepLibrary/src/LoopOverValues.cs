@@ -34,8 +34,8 @@ namespace Fenrorel.StepLibrary
                 {
                     throw new ArgumentException("Delimiter must not be empty");
                 }
-                var nextValue = this.Values.IndexOf(this.Delimiter, StringComparison.Ordinal);
-                if (nextValue < 0)
+                var delimiterIndex = this.Values.IndexOf(this.Delimiter, StringComparison.Ordinal);
+                if (delimiterIndex < 0)
                 {
                     // No delimiter: the whole string is the last value. RemainingValues becomes
                     // null, so the next pass sees an empty Values and ends the loop.
@@ -43,7 +43,7 @@ namespace Fenrorel.StepLibrary
                     this.RemainingValues = null;
                     this.EndStep(LoopOverValues.OutcomeNext);
                 }               
-                else if (nextValue == 0)
+                else if (delimiterIndex == 0)
                 {
                     // Leading delimiter gives an empty value. For ",20" with "," the output is ""
                     // and the remainder is "20".
@@ -66,13 +66,13 @@ namespace Fenrorel.StepLibrary
                 {
                     // For "10, 20" with "," NextValue is "10" and RemainingValues is " 20". Spaces
                     // are kept, so callers must trim if needed.
-                    this.NextValue = this.Values.Substring(0, nextValue);
-                    var startPostion = nextValue + this.Delimiter.Length;
+                    this.NextValue = this.Values.Substring(0, delimiterIndex);
+                    var startPosition = delimiterIndex + this.Delimiter.Length;
                     // A delimiter that ends the string leaves an empty remainder. The next pass
                     // then ends the loop, which is how trailing delimiters are ignored.
-                    if (startPostion < this.Values.Length)
+                    if (startPosition < this.Values.Length)
                     {
-                        this.RemainingValues = this.Values.Substring(startPostion);
+                        this.RemainingValues = this.Values.Substring(startPosition);
                     }
                     else
                     {

@@ -22,7 +22,7 @@ namespace Fenrorel.StepLibrary
         {
             double operand1;
             double operand2;
-            double Result = 0;
+            double result = 0;
 
             try
             {
@@ -36,32 +36,32 @@ namespace Fenrorel.StepLibrary
                 switch (this.Operator)
                 {
                     case "*":
-                        Result = operand1 * operand2;
+                        result = operand1 * operand2;
                         break;
                     case "+":
-                        Result = operand1 + operand2;
+                        result = operand1 + operand2;
                         break;
                     case "/":
                         // Double division never throws: 1/0 gives Infinity and 0/0 gives NaN, and
                         // both are returned with OK.
-                        Result = operand1 / operand2;
+                        result = operand1 / operand2;
                         break;
                     case "-":
-                        Result = operand1 - operand2;
+                        result = operand1 - operand2;
                         break;
                 }
             }
             catch
             {
-                Result = 0;
-                this._Result = Result.ToString();
+                result = 0;
+                this._Result = result.ToString();
                 this.EndStep("Error");
                 return;
             }
 
-            // Result.ToString uses the current culture, as double.Parse does, so decimal
+            // result.ToString uses the current culture, as double.Parse does, so decimal
             // separators match the operand format.
-            this._Result = Result.ToString();
+            this._Result = result.ToString();
             this.EndStep("OK");
         }
 

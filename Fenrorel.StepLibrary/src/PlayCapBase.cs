@@ -148,21 +148,21 @@ namespace Fenrorel.StepLibrary
         private void FinishedCapture(SoftdialMessage msg)
         {
             string status = msg.GetString("RS");
-            string DigitData = msg.GetString("DZ");
+            string digits = msg.GetString("DZ");
 
             // Captured digits are logged only when sensitive logging is on; otherwise only their
             // length is logged, for example "(LEN:4)".
-            string d = Scripter.LogSensitiveData ? DigitData ?? "" : DigitData == null ? "(LEN:0)" : String.Format("(LEN:{0})", DigitData.Length);
-            StepTrace(String.Format("Status: {0}  Digit(s): {1}", status, d));
-            _DigitData = DigitData;
+            string tracedDigits = Scripter.LogSensitiveData ? digits ?? "" : digits == null ? "(LEN:0)" : String.Format("(LEN:{0})", digits.Length);
+            StepTrace(String.Format("Status: {0}  Digit(s): {1}", status, tracedDigits));
+            _DigitData = digits;
 
             // If a designer-defined return value matches the digits exactly, the step ends on that
             // value, which takes priority over the status code; this is why the subclasses declare
             // runtime return codes.
-            bool returnFlag = ReturnValues.Exists(delegate(IReturnValue v) { return v.Value == DigitData; });
+            bool returnFlag = ReturnValues.Exists(delegate(IReturnValue v) { return v.Value == digits; });
             if (returnFlag) // if there's a return value to match
             {
-                EndStep(DigitData);
+                EndStep(digits);
                 return;
             }
 

@@ -19,10 +19,10 @@ namespace Fenrorel.StepLibrary
             int outcome;
             // The upper bound of Next is exclusive, so Outcomes of 3 yields 1, 2 or 3.
             outcome = randomNum.Next(1, this._Outcomes + 1);
-            string mOutcomeString = Convert.ToString(outcome);
-            bool found = this.ReturnValues.Exists(delegate(IReturnValue v) { return v.Value == mOutcomeString; });
+            string outcomeString = Convert.ToString(outcome);
+            bool found = this.ReturnValues.Exists(delegate(IReturnValue v) { return v.Value == outcomeString; });
             // A number with no configured branch falls back to "1".
-            this.EndStep(!found ? "1" : mOutcomeString);
+            this.EndStep(!found ? "1" : outcomeString);
         }
 
         #endregion

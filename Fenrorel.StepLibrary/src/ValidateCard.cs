@@ -68,7 +68,7 @@ namespace Fenrorel.StepLibrary
 
                 ////////// calculate checksum /////////////////////
                 int checksum = 0; // this is the total/checksum
-                int digit;        // this is the multiplyer
+                int multiplier;
                 int num;          // this is the current digit of the card number
                 int product;
                 string cardnum = digits.ToString();
@@ -76,9 +76,9 @@ namespace Fenrorel.StepLibrary
                 {
                     // Odd positions, counted from the left, get weight 2. For example, a digit 7
                     // gives 14, and 14 - 9 = 5.
-                    digit = 1 + (cnt % 2);
+                    multiplier = 1 + (cnt % 2);
                     num = int.Parse(cardnum.Substring(cnt - 1, 1));
-                    product = num * digit;
+                    product = num * multiplier;
                     if (product > 9) product = product - 9;
                     checksum += product;
                 }

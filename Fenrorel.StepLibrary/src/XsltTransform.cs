@@ -21,7 +21,7 @@ namespace Fenrorel.StepLibrary
         {
             try
             {
-                XDocument xpathDoc = XDocument.Parse(this.InputDocument);
+                XDocument inputDoc = XDocument.Parse(this.InputDocument);
                 XDocument targetDoc = new XDocument();
                 XslCompiledTransform xslt = new XslCompiledTransform();
                 // Loading from an XmlReader uses default XsltSettings, so script blocks and
@@ -33,11 +33,11 @@ namespace Fenrorel.StepLibrary
                     // The overload without arguments is used when no parameter pair is set.
                     if (this.BuildParameters(out args) == true)
                     {
-                        xslt.Transform(xpathDoc.CreateReader(), args, writer);
+                        xslt.Transform(inputDoc.CreateReader(), args, writer);
                     }
                     else
                     {
-                        xslt.Transform(xpathDoc.CreateReader(), writer);
+                        xslt.Transform(inputDoc.CreateReader(), writer);
                     }
                 }
 
@@ -61,15 +61,15 @@ namespace Fenrorel.StepLibrary
         bool BuildParameters(out XsltArgumentList args)
         {
             args = new XsltArgumentList();
-            bool buildL = false;
-            // The call is placed before "|| buildL" so it always runs; written the other way
+            bool paramsAdded = false;
+            // The call is placed before "|| paramsAdded" so it always runs; written the other way
             // round, short-circuiting would skip every pair after the first one added.
-            buildL = AddParamIfDefined(args, ParamName1, ParamNs1, ParamValue1) || buildL;
-            buildL = AddParamIfDefined(args, ParamName2, ParamNs2, ParamValue2) || buildL;
-            buildL = AddParamIfDefined(args, ParamName3, ParamNs3, ParamValue3) || buildL;
-            buildL = AddParamIfDefined(args, ParamName4, ParamNs4, ParamValue4) || buildL;
-            buildL = AddParamIfDefined(args, ParamName5, ParamNs5, ParamValue5) || buildL;
-            return buildL;
+            paramsAdded = AddParamIfDefined(args, ParamName1, ParamNs1, ParamValue1) || paramsAdded;
+            paramsAdded = AddParamIfDefined(args, ParamName2, ParamNs2, ParamValue2) || paramsAdded;
+            paramsAdded = AddParamIfDefined(args, ParamName3, ParamNs3, ParamValue3) || paramsAdded;
+            paramsAdded = AddParamIfDefined(args, ParamName4, ParamNs4, ParamValue4) || paramsAdded;
+            paramsAdded = AddParamIfDefined(args, ParamName5, ParamNs5, ParamValue5) || paramsAdded;
+            return paramsAdded;
         }
         /// <summary>
         /// A pair is added only when both name and value are non-empty; an empty value counts as
