@@ -11,12 +11,12 @@ namespace Fenrorel.StepLibrary
 	public class ExecuteSqlSelect : ExecuteSqlBase
 	{
 		/// <summary>
-		/// Used when RowLimit does not parse or is below 1.
+		/// Used when RowLimit is unset, does not parse or is below 1.
 		/// </summary>
-		private const int DefaultRowLimit = 25; // This should match our initialized value for RowLimit
+		private const int DefaultRowLimit = 25;
 
 		private string _StatementString;
-		private string _RowLimit = "25";
+		private string _RowLimit = DefaultRowLimit.ToString(CultureInfo.InvariantCulture);
 		private string _Rows = "";
 		private string _Result = "";
 
@@ -49,7 +49,7 @@ namespace Fenrorel.StepLibrary
 				// Null or empty input falls back to the same default the field starts with.
 				if (string.IsNullOrEmpty(value))
 				{
-					_RowLimit = "25";
+					_RowLimit = DefaultRowLimit.ToString(CultureInfo.InvariantCulture);
 				}
 				else
 				{
